@@ -1,0 +1,41 @@
+using UnityEngine;
+
+/// <summary>
+/// Trigger child: touching any collider marks the root PlayerController grounded; leaving any one
+/// clears it.
+/// </summary>
+public class CheckGround : MonoBehaviour
+{
+    public bool doDebug = false;
+    
+    private void OnTriggerEnter(Collider collider)
+    {
+        transform.root.GetComponent<PlayerController>().isGroundedReal = true;
+        
+        debug(collider);
+    }
+    private void OnTriggerStay(Collider collider)
+    {
+        transform.root.GetComponent<PlayerController>().isGroundedReal = true;
+
+        debug(collider);
+    }
+    private void OnTriggerExit(Collider collider)
+    {
+        transform.root.GetComponent<PlayerController>().isGroundedReal = false;
+
+        debug(collider);
+    }
+    void debug(Collider collider)
+    {
+        if(doDebug)
+        {
+            GameObject aa = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            aa.transform.position = collider.transform.position;
+            aa.transform.localScale = Vector3.one * 0.5f;
+            // Collider removed so the marker sphere cannot fire these triggers itself.
+            Destroy(aa.GetComponent<Collider>());
+            Destroy(aa, 1.0f);
+        }
+    }
+}
