@@ -94,7 +94,7 @@ public class EmmiterBase : MonoBehaviour
         {
             case GameStates.Menu:
             case GameStates.Playing:
-            case GameStates.Pause:
+            case GameStates.Paused:
                 {
                     int layer = 7;
 

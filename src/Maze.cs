@@ -298,9 +298,10 @@ public class Maze : MonoBehaviour
    {
       var tmp = pos;
       tmp -= transform.position;
-      tmp += (new Vector3(maze.GetLength(0), 0, maze.GetLength(1))) / cellSize;
+      // Inverse of MazeToVector3: cells from the origin, plus the index of the centre cell.
+      tmp = tmp / cellSize + new Vector3(maze.GetLength(0) / 2, 0, maze.GetLength(1) / 2);
 
-      return (((int)tmp.x, (int)tmp.z));
+      return ((Mathf.RoundToInt(tmp.x), Mathf.RoundToInt(tmp.z)));
    }
 
    public Vector3? GetDestination(Vector3 pos)

@@ -40,7 +40,7 @@ public class Player : EmmiterBase
     public Transform sharedPlayer;
 
     public WalkSound walkSound;
-    public Dictionary<WalkSound, AudioClipData> footStepsSounds;
+    public Dictionary<WalkSound, SoundInfo> footStepsSounds;
 
     public int emmiters;
 
@@ -97,10 +97,10 @@ public class Player : EmmiterBase
         CamUI = PlayerCamera.instance.camUI;
         CamHand = PlayerCamera.instance.camHands;
 
-        footStepsSounds = new Dictionary<WalkSound, AudioClipData>
+        footStepsSounds = new Dictionary<WalkSound, SoundInfo>
         {
-            [WalkSound.Walk] = new AudioClipData(global.GetSound("Entity/Sounds/Walk"), 0.7f),
-            [WalkSound.Run] = new AudioClipData(global.GetSound("Entity/Sounds/Run"), 1f)
+            [WalkSound.Walk] = new SoundInfo(global.GetSound("Entity/Sounds/Walk"), 0.7f),
+            [WalkSound.Run] = new SoundInfo(global.GetSound("Entity/Sounds/Run"), 1f)
         };
     }
 

@@ -18,13 +18,11 @@ public class PlayerAnimator : MonoBehaviour
     protected virtual void Awake()
     {
         animator = GetComponent<Animator>();
-
-        // Needs Player.instance set before this Awake, and an Animator on CamHand's first child.
-        animatorHand = Player.instance.CamHand.transform.GetChild(0).GetComponent<Animator>();
     }
     protected virtual void Start()
     {
-
+        // The hands camera is known once every Awake has run; its first child holds the Animator.
+        animatorHand = PlayerCamera.instance.camHands.transform.GetChild(0).GetComponent<Animator>();
     }
 
     protected virtual void Update()
@@ -71,12 +69,7 @@ public class PlayerAnimator : MonoBehaviour
         {
             if (currAnim != name)
             {
-                if (currAnim == EntityAnim.Idle)
-                {
-                    CheckAnimation();
-                }
-                else
-                    currAnim = name;
+                currAnim = name;
 
                 animator.CrossFade(currAnim.ToString(), crossFade);
             }

@@ -10,7 +10,7 @@ public class SoundManager : MonoBehaviour
         {"error", new SoundInfo(@global.GetSoundRaw("error"))}
     };
     public static AudioClip errorSound;
-    public static void ChangeSound(AudioSource audioSource, AudioClipData data)
+    public static void ChangeSound(AudioSource audioSource, SoundInfo data)
     {
         audioSource.clip = data.clip;
         audioSource.volume = data.volume;

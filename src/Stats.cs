@@ -110,8 +110,8 @@ public class Stats : MonoBehaviour
         UILayer.NavigateLayers();
         if (gameState != GameStates.Cutscene)
         {
-            // Toggles the reverb object every physics step outside cutscenes.
-            reverb.SetActive(!reverb.activeInHierarchy);
+            // Reverb is on except while paused.
+            reverb.SetActive(gameState != GameStates.Paused);
         }
     }
 

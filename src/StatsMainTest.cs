@@ -8,6 +8,7 @@ public class StatsMainTest : StatsMain
     protected override void Awake()
     {
         StatsMain.instance = this;
+        Stats.instance = this;
         Data.Initialize();
     }
 

@@ -15,10 +15,12 @@ public class StatsMenu : Stats
     }
 
     /// <summary>
-    /// AwakeReqiered is deferred to Start here, after the maze is generated in Awake.
+    /// AwakeReqiered is deferred to Start here, after the maze is generated in Awake; the saved
+    /// settings and the scene loader follow it.
     /// </summary>
     protected override void Start() {
         AwakeReqiered();
+        StartRequired();
         Stats.instance = this;
         gameState = GameStates.Menu;
         Cursor.visible = true;

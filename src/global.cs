@@ -92,9 +92,8 @@ public class global : MonoBehaviour
    public static float R100()
    {
       int percent = 100;
-      // First term is an integer in [1, 99] and the second a fraction in [0, 1], so the result
-      // runs from 0 to 99, not (0, 1).
-      return random.Next(1, percent) - random.Next(101) / 101.0f;
+      // An integer in [1, 99] less a fraction in [0, 100/101], scaled by 1/100 into (0, 1).
+      return (random.Next(1, percent) - random.Next(101) / 101.0f) / percent;
    }
 
    /// <summary>
@@ -111,11 +110,12 @@ public class global : MonoBehaviour
 
    #region -==- Math -==-
    /// <summary>
-   /// Clamps only the lower end; values above 1 pass through unchanged.
+   /// Clamps to [0, 1].
    /// </summary>
    public static float Saturate(float value)
    {
       if (value < 0) return 0;
+      if (value > 1) return 1;
       return value;
    }
 

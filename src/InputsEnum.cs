@@ -1,0 +1,7 @@
+/// <summary>
+/// Names of the actions in Inputs.Actions.
+/// </summary>
+public enum InputsEnum
+{
+    Shift,
+}
