@@ -122,10 +122,11 @@ public static class Host
             var c = player.Controller;
             var steps = player.as_footsteps;
             lines.Add($"player at {player.transform.position}, devices \"{player.t_emmiter?.text}\" ({player.emmiters}), emitting {YesNo(player.isActive)}, " +
-                $"grounded {YesNo(c.isGrounded)}, crouching {YesNo(c.isCrouching)}, sprinting {YesNo(c.canSprint && Inputs.WASD.y > 0)}, " +
+                $"grounded {YesNo(c.isGrounded)}, crouching {YesNo(c.isCrouching)}, sprinting {YesNo(c.isSprinting)}, " +
                 $"footsteps {(steps.clip ? steps.clip.name : "-")} {(steps.isPlaying ? "playing" : "silent")}, body {player.animator.state ?? "-"}, " +
                 $"view {PlayerCamera.instance?.transform.eulerAngles}");
         }
+        if (!Maze.instance) return string.Join(Environment.NewLine, lines);
         foreach (var bot in UnityEngine.Object.FindObjectsOfType<Bot>())
             lines.Add($"creature {bot.state} at {bot.transform.position}");
         var pickups = UnityEngine.Object.FindObjectsOfType<Emmiter>();

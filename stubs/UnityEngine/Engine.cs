@@ -284,7 +284,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     if (t.Assembly == typeof(Engine).Assembly) { list.Add(f); continue; }
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (Serialized(f.FieldType)) list.Add(f);

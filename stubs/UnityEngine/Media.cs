@@ -112,7 +112,8 @@ namespace UnityEngine
 
     public static class AudioListener
     {
-        public static float volume = 1;
+        static float level = 1;
+        public static float volume { get => level; set => level = Mathf.Clamp01(value); }
         public static bool pause;
     }
 
