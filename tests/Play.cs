@@ -26,6 +26,13 @@ public static class Play
         Host.Start(scene);
     }
 
+    /// <summary>From the menu into the game scene, as a player gets there.</summary>
+    public static void Game()
+    {
+        Start(Scenes.Menu);
+        Do("click Play", "wait 2.2");
+    }
+
     public static void Do(params string[] commands)
     {
         foreach (var c in commands) Host.Execute(c);
