@@ -66,11 +66,11 @@ public static class Host
                 break;
             case "click":
                 var button = Find<Button>(w[1]);
-                if (button) button.onClick.Invoke();
+                if (button) Handle(() => button.onClick.Invoke());
                 break;
             case "slide":
                 var slider = Find<Slider>(w[1]);
-                if (slider) slider.value = F(w[2]);
+                if (slider) Handle(() => slider.value = F(w[2]));
                 break;
             case "put":
                 var go = GameObject.Find(w[1]) ?? GameObject.Find(w[1] + "(Clone)");
@@ -84,6 +84,13 @@ public static class Host
                 output.WriteLine($"unknown command {w[0]}");
                 break;
         }
+    }
+
+    /// <summary>As the engine's event system does, a handler's exception is logged and play goes on.</summary>
+    static void Handle(Action handler)
+    {
+        try { handler(); }
+        catch (Exception e) { Debug.LogException(e); }
     }
 
     static T Find<T>(string name) where T : Component

@@ -48,7 +48,7 @@ public class GameTests
     {
         Start(Scenes.Menu);
         Do("click Play");
-        while (SceneManager.GetActiveScene().buildIndex == 0) Do("wait 0.02");
+        for (int i = 0; i < 200 && SceneManager.GetActiveScene().buildIndex == 0; i++) Do("wait 0.02");
         float Next()
         {
             int before = Log.Count(l => l == "PlayRandomSound");
@@ -252,6 +252,8 @@ public class GameTests
         Assert.True(Cursor.visible);
         var bots = Object.FindObjectsOfType<Bot>().Select(b => b.transform.position).ToList();
         int drawn = Graphics.lastFrame.Values.Sum();
+        Do("wait 0.02");
+        Assert.False(stats.reverb.activeSelf);
         Do("wait 1");
         Assert.False(stats.reverb.activeSelf);
         Assert.Equal(bots, Object.FindObjectsOfType<Bot>().Select(b => b.transform.position));
@@ -259,6 +261,8 @@ public class GameTests
         Do("click Resume", "wait 0.1");
         Assert.Equal(GameStates.Playing, stats.gameState);
         Do("wait 0.5");
+        Assert.True(stats.reverb.activeSelf);
+        Do("wait 0.02");
         Assert.True(stats.reverb.activeSelf);
         Assert.NotEqual(bots, Object.FindObjectsOfType<Bot>().Select(b => b.transform.position));
         NoExceptions();
