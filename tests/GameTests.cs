@@ -72,6 +72,7 @@ public class GameTests
         }
         float walked = Walk("W");
         Assert.InRange(walked, 0.8f, 1.75f);
+        Assert.True(PlayerCamera.instance.animatorInHandContainer.GetBool("Walk"));
         Assert.Equal("Entity/Sounds/Walk", P.as_footsteps.clip.name);
         Assert.True(Walk("W+D") < walked - 0.1f);
         Assert.True(Walk("W+LeftShift") > walked + 0.1f);

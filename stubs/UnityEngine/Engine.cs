@@ -19,7 +19,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<(Object obj, float time)> pendingDestroy = new List<(Object, float)>();
         internal static int building;
-        public static int frameCount { get; private set; }
+        static int frameCount;
         public static bool quitRequested { get; internal set; }
         static float fixedAccumulator;
 

@@ -82,9 +82,7 @@ namespace UnityEngine
         internal override void OnRemoved() => all.Remove(this);
 
         /// <summary>The first enabled camera tagged MainCamera.</summary>
-        public static Camera main => all.FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
-
-        bool CompareTag(string t) => gameObject.CompareTag(t);
+        public static Camera main => all.FirstOrDefault(c => c.isActiveAndEnabled && c.gameObject.CompareTag("MainCamera"));
 
         public Ray ScreenPointToRay(Vector3 pos)
         {
@@ -100,12 +98,12 @@ namespace UnityEngine
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         /// <summary>The state last cross-faded to.</summary>
         public string state { get; private set; }
-        public bool playing { get; private set; } = true;
 
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.GetValueOrDefault(name);
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { state = stateName; playing = true; }
-        public void StopPlayback() => playing = false;
+        public void CrossFade(string stateName, float normalizedTransitionDuration) => state = stateName;
+        /// <summary>Nothing plays here to stop.</summary>
+        public void StopPlayback() { }
     }
 
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }
@@ -126,8 +124,6 @@ namespace UnityEngine
         public bool loop;
         public AudioRolloffMode rolloffMode;
         bool playing, paused;
-        /// <summary>The clip of the last PlayOneShot.</summary>
-        public AudioClip lastOneShot { get; private set; }
 
         internal override void OnAdded() => all.Add(this);
         internal override void OnRemoved() => all.Remove(this);
@@ -137,7 +133,8 @@ namespace UnityEngine
         public void Stop() { playing = false; paused = false; time = 0; }
         public void Pause() => paused = true;
         public void UnPause() => paused = false;
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1) => lastOneShot = oneShot;
+        /// <summary>A one-shot leaves no state to keep.</summary>
+        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1) { }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1)
         {

@@ -68,7 +68,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
@@ -130,7 +129,6 @@ namespace UnityEngine
             component = GetComponent<T>();
             return component != null;
         }
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
@@ -171,7 +169,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 
         /// <summary>Called when the component joins an object; built-in parts register themselves here.</summary>
@@ -210,10 +207,6 @@ namespace UnityEngine
             Engine.coroutines.Add(co);
             Engine.Step(co);
             return co;
-        }
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines.Where(c => c.owner == (object)this)) co.done = true;
         }
     }
 
@@ -280,7 +273,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => localPos; set { localPos = value; Invalidate(); } }
         public Quaternion localRotation { get => localRot; set { localRot = value.normalized; Invalidate(); } }
         public Vector3 localScale { get => localScl; set { localScl = value; Invalidate(); } }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {

@@ -18,12 +18,9 @@ namespace UnityEngine
             names[4] = "Water"; names[5] = "UI"; names[6] = "Emmiter"; names[7] = "Particles"; names[10] = "Entity";
         }
         int mask;
-        public int value { get => mask; set => mask = value; }
         public static implicit operator int(LayerMask m) => m.mask;
         public static implicit operator LayerMask(int v) => new LayerMask { mask = v };
         public static int NameToLayer(string name) => Array.IndexOf(names, name);
-        public static string LayerToName(int layer) => names[layer] ?? "";
-        public static int GetMask(params string[] layers) => layers.Sum(n => 1 << NameToLayer(n));
     }
 
     public struct RaycastHit
@@ -31,7 +28,6 @@ namespace UnityEngine
         public Collider collider;
         public Vector3 point, normal;
         public float distance;
-        public Transform transform => collider?.transform;
     }
 
     /// <summary>A collider in world space: a box (min, max) or a capsule (segment a-b, radius r; a sphere when a = b).</summary>
@@ -296,14 +292,13 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 linearVelocity, angularVelocity;
-        public float mass = 1, angularDamping = 0.05f;
+        public float angularDamping = 0.05f;
         public bool useGravity = true, isKinematic;
         internal Vector3 force;
 
         internal override void OnAdded() { Physics.bodies.Add(this); Physics.Rebuilt(); }
         internal override void OnRemoved() { Physics.bodies.Remove(this); Physics.Rebuilt(); }
 
-        public Vector3 position { get => transform.position; set => transform.position = value; }
         public void AddForce(Vector3 f) => force += f;
     }
 
@@ -490,7 +485,7 @@ namespace UnityEngine
             {
                 if (!rb || !rb.gameObject.activeInHierarchy) continue;
                 if (rb.isKinematic) { rb.force = Vector3.zero; continue; }
-                rb.linearVelocity += (rb.useGravity ? gravity : Vector3.zero) * dt + rb.force / rb.mass * dt;
+                rb.linearVelocity += (rb.useGravity ? gravity : Vector3.zero) * dt + rb.force * dt;
                 rb.force = Vector3.zero;
                 rb.transform.position += rb.linearVelocity * dt;
                 if (rb.angularVelocity.sqrMagnitude > 1e-8f)
