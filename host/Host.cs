@@ -38,10 +38,18 @@ public static class Host
     static int FramesFor(string[] words, int index) =>
         words.Length > index ? Math.Max(1, (int)Math.Round(F(words[index]) / Time.frameDeltaTime)) : 1;
 
-    /// <summary>Runs one typed command.</summary>
+    /// <summary>Runs one typed command; one it cannot read is told and skipped.</summary>
     public static void Execute(string line)
     {
-        var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        try { Command(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)); }
+        catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+        {
+            output.WriteLine($"cannot read \"{line}\": {e.Message}");
+        }
+    }
+
+    static void Command(string[] w)
+    {
         if (w.Length == 0) return;
         switch (w[0])
         {

@@ -153,7 +153,7 @@ public static class Scenes
     /// <summary>The pickup, also the device the player throws: a body with a solid sphere and a larger trigger.</summary>
     static GameObject Pickup()
     {
-        var go = new GameObject("emmiter", typeof(Rigidbody), typeof(SphereCollider), typeof(SphereCollider), typeof(MeshRenderer)) { layer = EmmiterLayer };
+        var go = new GameObject("device", typeof(Rigidbody), typeof(SphereCollider), typeof(SphereCollider), typeof(MeshRenderer)) { layer = EmmiterLayer };
         var spheres = go.GetComponentsInChildren<SphereCollider>(true);
         spheres[0].radius = 0.15f;
         spheres[1].radius = 0.6f;

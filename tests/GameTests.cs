@@ -140,8 +140,9 @@ public class GameTests
         Do("mouse 1");
         Assert.Equal(1, P.emmiters);
         var device = One<Emmiter>();
-        Assert.True(device.GetComponent<Rigidbody>().linearVelocity.z > 4);
-        Do("wait 0.1", "mouse 1", "wait 0.1");
+        Do("wait 0.3");
+        Assert.True(device.transform.position.z > P.transform.position.z + 1);
+        Do("mouse 1", "wait 0.1");
         Assert.Equal(0, P.emmiters);
         Assert.Equal("", P.t_emmiter.text);
         Do("mouse 1", "wait 0.1");

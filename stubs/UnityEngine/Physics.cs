@@ -478,7 +478,7 @@ namespace UnityEngine
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             CapsuleCastNonAlloc(origin, origin, radius, direction, results, maxDistance, layerMask, queryTriggerInteraction);
 
-        /// <summary>One fixed step: moves the bodies, pushes them out of solid colliders, then sends trigger messages.</summary>
+        /// <summary>One fixed step: moves the bodies, pushes them out of fixed and kinematic solid colliders, then sends trigger messages.</summary>
         internal static void Simulate(float dt)
         {
             foreach (var rb in bodies.ToList())
@@ -505,7 +505,8 @@ namespace UnityEngine
             {
                 foreach (var other in Near(mine.shape.Min, mine.shape.Max))
                 {
-                    if (other.isTrigger || own.Contains(other)) continue;
+                    // Bodies are held by fixed and kinematic colliders only, not by each other.
+                    if (other.isTrigger || own.Contains(other) || (other.Body != null && !other.Body.isKinematic)) continue;
                     var s = mine.shape;
                     var o = other.shape;
                     if (!o.Bounds(s.Min, s.Max)) continue;

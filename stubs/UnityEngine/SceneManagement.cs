@@ -41,6 +41,7 @@ namespace UnityEngine.SceneManagement
         {
             if (!builders.TryGetValue(sceneBuildIndex, out var build))
                 throw new ArgumentException($"Scene with build index {sceneBuildIndex} is not registered");
+            pending = null;
             foreach (var go in Engine.objects.Where(g => g.transform.parentT == null && !g.isPrefab && !g.dontDestroy).ToList())
                 Engine.DestroyNow(go);
             AI.NavMesh.points.Clear();
