@@ -84,15 +84,7 @@ namespace UnityEngine
                     return true;
                 }
                 // The segment is inside the box: out along the shortest axis.
-                float best = float.MaxValue;
-                for (int i = 0; i < 3; i++)
-                {
-                    float down = s[i] - min[i] + radius, up = max[i] - s[i] + radius;
-                    Vector3 axis = Vector3.zero;
-                    axis[i] = 1;
-                    if (up < best) { best = up; push = axis * up; }
-                    if (down < best) { best = down; push = -axis * down; }
-                }
+                push = Shortest(max - s + Vector3.one * radius, s - min + Vector3.one * radius);
                 return true;
             }
             Vector3 o = Closest(a, b, s), dd = s - o;
@@ -100,6 +92,21 @@ namespace UnityEngine
             if (dist >= radius + r) return false;
             push = (dist > 1e-5f ? dd / dist : Vector3.up) * (radius + r - dist);
             return true;
+        }
+
+        /// <summary>The shortest way out, given how far it is up and down each axis.</summary>
+        public static Vector3 Shortest(Vector3 up, Vector3 down)
+        {
+            Vector3 push = Vector3.zero;
+            float best = float.MaxValue;
+            for (int i = 0; i < 3; i++)
+            {
+                Vector3 axis = Vector3.zero;
+                axis[i] = 1;
+                if (up[i] < best) { best = up[i]; push = axis * up[i]; }
+                if (down[i] < best) { best = down[i]; push = -axis * down[i]; }
+            }
+            return push;
         }
 
         public bool Overlaps(Shape other)
@@ -513,7 +520,7 @@ namespace UnityEngine
                     Vector3 push;
                     if (!s.box) { if (!o.Penetration(s.a, s.b, s.r, out push)) continue; }
                     else if (!o.box) { if (!s.Penetration(o.a, o.b, o.r, out push)) continue; push = -push; }
-                    else push = BoxPush(s, o);
+                    else push = Shape.Shortest(o.max - s.min, s.max - o.min);
                     rb.transform.position += push;
                     Vector3 n = push.normalized;
                     float into = Vector3.Dot(rb.linearVelocity, n);
@@ -526,21 +533,6 @@ namespace UnityEngine
                     }
                 }
             }
-        }
-
-        static Vector3 BoxPush(Shape s, Shape o)
-        {
-            Vector3 push = Vector3.zero;
-            float best = float.MaxValue;
-            for (int i = 0; i < 3; i++)
-            {
-                float up = o.max[i] - s.min[i], down = s.max[i] - o.min[i];
-                Vector3 axis = Vector3.zero;
-                axis[i] = 1;
-                if (up < best) { best = up; push = axis * up; }
-                if (down < best) { best = down; push = -axis * down; }
-            }
-            return push;
         }
 
         static void Triggers()
