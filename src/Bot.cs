@@ -59,6 +59,7 @@ public class Bot : EmmiterBase
     public int collidersCount;
     Vector3 pausedNavVel;
     NavMeshPath pausedNavPath;
+    bool pausedDangerPlaying;
 
     protected override void Awake()
     {
@@ -354,6 +355,10 @@ public class Bot : EmmiterBase
         // режим
         if (stateTarget is BotState.Warn || stateTarget is BotState.Danger)
         {
+            if (state != stateTarget)
+            {
+                ChangeState(stateTarget);
+            }
             state = stateTarget;
         }
         else
@@ -586,6 +591,7 @@ public class Bot : EmmiterBase
 
         if (as_danger != null)
         {
+            pausedDangerPlaying = as_danger.isPlaying;
             as_danger.Pause();
         }
 
@@ -624,7 +630,8 @@ public class Bot : EmmiterBase
             }
         }
 
-        if (as_danger != null)
+        // Only a danger sound that was heard goes on; one cued by a stun stays paused.
+        if (as_danger != null && pausedDangerPlaying)
         {
             as_danger.UnPause();
         }

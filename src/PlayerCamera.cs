@@ -28,6 +28,7 @@ public class PlayerCamera : MonoBehaviour
 
     void OnEnable()
     {
+        instance = this;
         Player.de_Death += DeathAction;
         Player.de_Finish += FinishAction;
     }
@@ -42,6 +43,11 @@ public class PlayerCamera : MonoBehaviour
         instance = this;
         StatsMain.de_Pause += Pause;
         StatsMain.de_Resume += Resume;
+    }
+    private void OnDestroy()
+    {
+        StatsMain.de_Pause -= Pause;
+        StatsMain.de_Resume -= Resume;
     }
 
     void Start()

@@ -167,18 +167,17 @@ public class PlayerController : MonoBehaviour
 
         if (isGroundedReal)
         {
-            // Advanced by the fixed step each rendered frame: at 0.02 s steps the 0.15 s coyote
-            // window lasts 8 frames.
-            isGroundedT += Time.fixedDeltaTime;
+            // Advanced by the frame's time, so the windows last as long at any frame rate.
+            isGroundedT += Time.deltaTime;
         }
         else
         {
             isGroundedT = 0;
         }
 
-        coyoteGroundT = Mathf.Clamp(coyoteGroundT - Time.fixedDeltaTime, 0, _coyoteGroundT);
+        coyoteGroundT = Mathf.Clamp(coyoteGroundT - Time.deltaTime, 0, _coyoteGroundT);
 
-        jumpedT += Time.fixedDeltaTime;
+        jumpedT += Time.deltaTime;
         // Jumping needs real ground contact plus the cooldown; the coyote grace only affects
         // isGrounded.
         canJump = isGroundedReal && _jumpCdT <= jumpedT;

@@ -37,14 +37,14 @@ public class global : MonoBehaviour
    public static void WarningSound(string name = "") { if (debugSounds) Debug.LogWarning("Warning (Sound): " + name); }
    public static void WarningMaterial(string name = "") { if (debugMaterial) Debug.LogWarning("Warning (Material): " + name); }
    public static void WarningAI(string name = "") { if (debugAI) Debug.LogWarning("Warning (AI): " + name); }
-   public static void WarningLoad(string name = "") { if (debugAI) Debug.LogWarning("Warning (Load): " + name); }
+   public static void WarningLoad(string name = "") { if (debugLoad) Debug.LogWarning("Warning (Load): " + name); }
 
    public static void ErrorPrefab(string name = "") { if (debugPrefab) Debug.LogError("Error (Prefab): " + name + " !"); }
    public static void ErrorImage(string name = "") { if (debugImages) Debug.LogError("Error (Image): " + name + " !"); }
    public static void ErrorSound(string name = "") { if (debugSounds) Debug.LogError("Error (Sound): " + name + " !"); }
    public static void ErrorMaterial(string name = "") { if (debugMaterial) Debug.LogError("Error (Material): " + name + ") !"); }
    public static void ErrorAI(string name = "") { if (debugAI) Debug.LogError("Error (AI): " + name + " !"); }
-   public static void ErrorLoad(string name = "") { if (debugAI) Debug.LogError("Error (Load): " + name + " !"); }
+   public static void ErrorLoad(string name = "") { if (debugLoad) Debug.LogError("Error (Load): " + name + " !"); }
 
    #endregion ---=== Debug ===---
 
@@ -266,7 +266,7 @@ public class global : MonoBehaviour
          if (!Data.MaterialBuffer.ContainsKey(path)) Data.MaterialBuffer.Add(path, mat);
          return mat;
       }
-      WarningSound(path ?? "");
+      WarningMaterial(path ?? "");
       return null;
    }
 
@@ -275,7 +275,7 @@ public class global : MonoBehaviour
       Material mat = Resources.Load<Material>(path ?? "");
       if (mat == null)
       {
-         WarningSound(path);
+         WarningMaterial(path);
          return null;
       }
       return mat;
@@ -320,7 +320,7 @@ public class global : MonoBehaviour
 
       while (i < numColliders)
       {
-         hitColliders[i].GetComponent<Renderer>().material = GetMaterial("BlueprintRed");
+         if (hitColliders[i].TryGetComponent(out Renderer renderer)) renderer.material = GetMaterial("BlueprintRed");
          ++i;
       }
    }
@@ -393,7 +393,7 @@ public class global : MonoBehaviour
       obj.transform.position = transform.position;
       obj.transform.rotation = transform.rotation;
       obj.transform.localScale = 0.5f * transform.localScale;
-      Destroy(obj.GetComponent<SphereCollider>(), 0);
+      Destroy(obj.GetComponent<BoxCollider>(), 0);
    }
 
    #endregion ---=== SHOW ===---

@@ -108,6 +108,12 @@ public class GameTests
         Assert.Equal(-80, PlayerCamera.instance.rot.x);
         Do("look 0 -10 1");
         Assert.Equal(85, PlayerCamera.instance.rot.x);
+        var camera = PlayerCamera.instance;
+        camera.enabled = false;
+        camera.enabled = true;
+        Do("key W 0.1");
+        Assert.Same(camera, PlayerCamera.instance);
+        NoExceptions();
     }
 
     [Fact]
@@ -179,6 +185,7 @@ public class GameTests
         bot.transform.position = new Vector3(0, 0, 4);
         Do("mouse 0 0.2");
         Assert.Equal(BotState.Warn, bot.state);
+        Assert.Equal(1, bot.nav.speed);
         Assert.Equal(P.transform.position, bot.nav.destination);
         bot.transform.position = new Vector3(0, 0, 2.5f);
         Do("wait 0.1");
@@ -350,6 +357,11 @@ public class GameTests
     {
         Game();
         Alone();
+        // The jump cooldown counts seconds at any frame rate: 0.1 s of 0.005 s frames.
+        Time.frameDeltaTime = 0.005f;
+        Do("key Space", "wait 0.1");
+        Time.frameDeltaTime = 0.02f;
+        Assert.InRange(Controller.jumpedT, 0.09f, 0.11f);
         // While paused only the trigger probes touch these flags.
         Do("key Escape", "put Player 0 3 -2", "wait 0.1");
         Assert.False(Controller.isGroundedReal);

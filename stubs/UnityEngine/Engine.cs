@@ -209,7 +209,7 @@ namespace UnityEngine
                 {
                     g.destroyed = true;
                     objects.Remove(g);
-                    foreach (var c in g.components) { c.destroyed = true; c.OnRemoved(); }
+                    foreach (var c in g.components) { if (c is MonoBehaviour s && s.awoken) Call(s, "OnDestroy"); c.destroyed = true; c.OnRemoved(); }
                     foreach (var child in g.transform.children) Mark(child.gameObject);
                 }
                 Mark(go);
