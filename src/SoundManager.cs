@@ -7,7 +7,7 @@ using UnityEngine;
 public class SoundManager : MonoBehaviour
 {
     public static Dictionary<string, SoundInfo> SoundsBuffer = new Dictionary<string, SoundInfo> {
-        {"error", new SoundInfo(@global.GetSoundRaw("error"))}
+        {"error", new SoundInfo(global.GetSoundRaw("error"))}
     };
     public static AudioClip errorSound;
     public static void ChangeSound(AudioSource audioSource, SoundInfo data)
@@ -23,7 +23,7 @@ public class SoundManager : MonoBehaviour
     public static bool PlaySound(List<AudioClip> clips, Vector3 pos, float volume = 1f)
     {
         bool Error() {
-            @global.WarningSound($"No sounds");
+            global.WarningSound("No sounds");
             return false;
         }
         if (clips == null)
@@ -43,7 +43,7 @@ public class SoundManager : MonoBehaviour
     {
         if (clip == null)
         {
-            @global.WarningSound($"at {pos}");
+            global.WarningSound($"at {pos}");
         }
         return PlaySoundTemp(clip, pos, volume, spatialBlend, parent);
     }

@@ -116,7 +116,7 @@ public class Stats : MonoBehaviour
     }
 
     private void UIsound() {
-        soundsUI.PlayOneShot(@global.GetSound("UI/Sounds/ButtonUI"), 0.8f);
+        soundsUI.PlayOneShot(global.GetSound("UI/Sounds/ButtonUI"), 0.8f);
     }
 
     public virtual void Exit() {}

@@ -28,7 +28,7 @@ public class UISlideFade : MonoBehaviour
             active = !counter.activeInHierarchy;
         }
         // Moves progress by one full step per fadeTimeUI seconds, clamped to 0 to 1.
-        progress = Mathf.Clamp(progress +  (active ? 1 : -1) * Time.deltaTime / @global.fadeTimeUI, 0, 1);
+        progress = Mathf.Clamp(progress +  (active ? 1 : -1) * Time.deltaTime / global.fadeTimeUI, 0, 1);
         Set();
     }
 
