@@ -101,8 +101,7 @@ public class Maze : MonoBehaviour
          // cell.
          maze = new MazeGenerator().GenerateMaze((int)size.x, (int)size.y);
          #region Complexity borders
-         bool[,] localMaze = new bool[0, 0];
-         localMaze = new MazeGenerator().GenerateMaze((int)size.x, (int)size.y);
+         bool[,] localMaze = new MazeGenerator().GenerateMaze((int)size.x, (int)size.y);
          // Skips a band of borderComplexityWidth cells on every edge so the outer border keeps the
          // base layout.
          for (int x = borderComplexityWidth; x < maze.GetLength(0) - borderComplexityWidth; x++)
@@ -237,8 +236,7 @@ public class Maze : MonoBehaviour
          {
             maze[x, y] = true;
 
-            GameObject obj;
-            obj = Instantiate(finish_prf, transform);
+            GameObject obj = Instantiate(finish_prf, transform);
             obj.transform.localPosition = new Vector3(cellSize * (x - maze.GetLength(0) / 2), 0, cellSize * (y - maze.GetLength(1) / 2));
             obj.transform.localScale = cellSize * Vector3.one;
          }
@@ -279,12 +277,12 @@ public class Maze : MonoBehaviour
 
    void Pause()
    {
-      if (!!random) random.Pause();
+      if (random) random.Pause();
    }
 
    void Resume()
    {
-      if (!!random) random.UnPause();
+      if (random) random.UnPause();
    }
 
    public Vector3 MazeToVector3(int x, int y)
@@ -296,12 +294,10 @@ public class Maze : MonoBehaviour
 
    public (int, int) Vector3ToMaze(Vector3 pos)
    {
-      var tmp = pos;
-      tmp -= transform.position;
       // Inverse of MazeToVector3: cells from the origin, plus the index of the centre cell.
-      tmp = tmp / cellSize + new Vector3(maze.GetLength(0) / 2, 0, maze.GetLength(1) / 2);
+      Vector3 cell = (pos - transform.position) / cellSize + new Vector3(maze.GetLength(0) / 2, 0, maze.GetLength(1) / 2);
 
-      return ((Mathf.RoundToInt(tmp.x), Mathf.RoundToInt(tmp.z)));
+      return (Mathf.RoundToInt(cell.x), Mathf.RoundToInt(cell.z));
    }
 
    public Vector3? GetDestination(Vector3 pos)

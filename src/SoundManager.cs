@@ -34,9 +34,8 @@ public class SoundManager : MonoBehaviour
         {
             return Error();
         }
-        // A null clip here makes the single-clip overload return null, and the cast to bool then
-        // throws.
-        return (bool)PlaySound(clips[new System.Random().Next(clips.Count)], pos, volume);
+        // A null clip here makes the single-clip overload return null, which reads as false.
+        return PlaySound(clips[new System.Random().Next(clips.Count)], pos, volume);
     }
 
     public static AudioSource PlaySound(AudioClip clip, Vector3 pos, float volume = 1f, float spatialBlend = 0.8f, Transform parent = null)

@@ -370,9 +370,8 @@ public class global : MonoBehaviour
    public static void DebugSphere(Vector3 position, float r = 0.2f, float time = 0.1f)
    {
       GameObject go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-      var tmp = go.GetComponent<Collider>();
       // Collider removed at once so the marker does not block physics during its short life.
-      DestroyImmediate(tmp);
+      DestroyImmediate(go.GetComponent<Collider>());
       go.transform.position = position;
       go.transform.localScale = r * Vector3.one;
       Destroy(go, time);
@@ -381,8 +380,7 @@ public class global : MonoBehaviour
    public static void DebugSphere(Transform transform)
    {
       GameObject go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-      var tmp = go.GetComponent<Collider>();
-      DestroyImmediate(tmp);
+      DestroyImmediate(go.GetComponent<Collider>());
       go.transform.position = transform.position;
       go.transform.localScale = 0.5f * Vector3.one;
    }
@@ -425,13 +423,11 @@ public class global : MonoBehaviour
    public static void LookAway(Transform rotate, Transform from)
    {
       // Faces rotate away from from, along the vector from the other position to this one.
-      Quaternion lookRot = Quaternion.LookRotation(rotate.position - (from.position));
-      rotate.rotation = lookRot;
+      rotate.rotation = Quaternion.LookRotation(rotate.position - from.position);
    }
    public static void LookAway(Transform rotate, Vector3 from)
    {
-      Quaternion lookRot = Quaternion.LookRotation(rotate.position - (from));
-      rotate.rotation = lookRot;
+      rotate.rotation = Quaternion.LookRotation(rotate.position - from);
    }
 
    /// <summary>
