@@ -48,7 +48,7 @@ public class EmmiterBase : MonoBehaviour
     /// <summary>
     /// DrawMeshInstanced takes at most 1023 instances per call.
     /// </summary>
-    private Matrix4x4[] matrixBuffer = new Matrix4x4[1023]; // Max per instanced draw call
+    private Matrix4x4[] matrixBuffer = new Matrix4x4[batchSize]; // Max per instanced draw call
     private Dictionary<int, List<Matrix4x4>> materialBatches;
 
     public bool pauseActive = false;
