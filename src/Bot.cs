@@ -136,9 +136,9 @@ public class Bot : EmmiterBase
         List<Transform> list = new List<Transform>();
         GetAllChildrenRecursive(animatorTransform, list);
 
-        foreach (var i in list)
+        foreach (var bone in list)
         {
-            AddColliderToBone(i);
+            AddColliderToBone(bone);
         }
     }
     void GetAllChildrenRecursive(Transform parent, List<Transform> list)

@@ -30,12 +30,12 @@ public class CheckGround : MonoBehaviour
     {
         if(doDebug)
         {
-            GameObject aa = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            aa.transform.position = collider.transform.position;
-            aa.transform.localScale = Vector3.one * 0.5f;
+            GameObject marker = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            marker.transform.position = collider.transform.position;
+            marker.transform.localScale = Vector3.one * 0.5f;
             // Collider removed so the marker sphere cannot fire these triggers itself.
-            Destroy(aa.GetComponent<Collider>());
-            Destroy(aa, 1.0f);
+            Destroy(marker.GetComponent<Collider>());
+            Destroy(marker, 1.0f);
         }
     }
 }

@@ -181,18 +181,18 @@ public class EmmiterBase : MonoBehaviour
         {
             if (Physics.Raycast(emmiter.position, dir, out RaycastHit hit, maxDistance, lm_emmiterHit, QueryTriggerInteraction.Ignore))
             {
-                int x;
+                int colorId;
                 int layer = hit.collider.gameObject.layer;
                 if (colors.ContainsKey(layer))
-                    x = colors[layer];
+                    colorId = colors[layer];
                 else
-                    x = colors[0];
+                    colorId = colors[0];
 
                 var particle = new ParticleData
                 {
-                    position = hit.point + ((x == 2)?2f:1f) * (MathF.Sqrt(1f + Vector3.Distance(emmiter.position, hit.point))) * (global.Precision(depthError) * dir + precisionError * UnityEngine.Random.insideUnitSphere),
+                    position = hit.point + ((colorId == 2)?2f:1f) * (MathF.Sqrt(1f + Vector3.Distance(emmiter.position, hit.point))) * (global.Precision(depthError) * dir + precisionError * UnityEngine.Random.insideUnitSphere),
                     lifetime = lifetime,
-                    colorId = x
+                    colorId = colorId
                 };
                 particles.Add(particle);
                 Debug.DrawLine(emmiter.position, particle.position, new Color(0.5f, 1, 1, 0.1f), 0.2f);

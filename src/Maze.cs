@@ -125,20 +125,20 @@ public class Maze : MonoBehaviour
                   // the grid by its diagonals, each keeping cells on one parity.
                   if (x % 2 == 0 || y % 2 == 0)
                   {
-                     var tmp = x + y;
-                     if (x < y && tmp <= size.x - 1)
+                     var diagonal = x + y;
+                     if (x < y && diagonal <= size.x - 1)
                      {
                         if (x % 2 == 1) copy(x, y);
                      }
-                     else if (x <= y && size.x - 1 < tmp)
+                     else if (x <= y && size.x - 1 < diagonal)
                      {
                         if (y % 2 == 1) copy(x, y);
                      }
-                     else if (y < x && size.x - 1 <= tmp)
+                     else if (y < x && size.x - 1 <= diagonal)
                      {
                         if (x % 2 == 1) copy(x, y);
                      }
-                     else if (y <= x && tmp <= size.x - 1)
+                     else if (y <= x && diagonal <= size.x - 1)
                      {
                         if (y % 2 == 1) copy(x, y);
                      }
@@ -261,12 +261,12 @@ public class Maze : MonoBehaviour
          {
             GameObject obj;
             // Height 0..5; a roll of 0 leaves the cell without a ceiling piece.
-            float hight = global.R(6);
-            if (0 < hight)
+            float height = global.R(6);
+            if (0 < height)
             {
                obj = Instantiate(seal_prf, transform);
                obj.transform.localPosition = new Vector3(posLocal.x, 8, posLocal.y);
-               obj.transform.localScale = new Vector3(cellSize, hight, cellSize);
+               obj.transform.localScale = new Vector3(cellSize, height, cellSize);
             }
          }
          #endregion UtilFunction

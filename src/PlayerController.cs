@@ -342,11 +342,11 @@ public class PlayerController : MonoBehaviour
             jumpedT = 0f;
             TryAccelerationAir();
 
-            Vector3 xz = rb.linearVelocity;
+            Vector3 velocity = rb.linearVelocity;
             // Vertical speed cut to 10% so prior fall barely alters the jump; adds 4 when
             // sprinting, 3 otherwise.
-            xz.y *= 0.1f;
-            rb.linearVelocity = xz;
+            velocity.y *= 0.1f;
+            rb.linearVelocity = velocity;
 
             rb.linearVelocity += new Vector3(0, _velocityY * (canSprint ? 1f : 0.75f), 0);
         }

@@ -45,7 +45,7 @@ public class SceneLoader : MonoBehaviour
         Cursor.visible = false;
         fade.color = new Color(0, 0, 0, 0);
         fade.gameObject.SetActive(true);
-        float start = AudioListener.volume;
+        float startVolume = AudioListener.volume;
         (float start, float delay, float end) GetTimings(float _delay) {
             (float start, float delay, float end) timings = (Time.time, _delay, 0f);
             timings.end = timings.start + timings.delay;
@@ -57,7 +57,7 @@ public class SceneLoader : MonoBehaviour
             // Runs from 0 to 1 over one second, for example 0.5 s in gives half volume and a
             // half-opaque black overlay.
             float val = (Time.time - timings.start) / timings.delay;
-            AudioListener.volume = start * (1 - val);
+            AudioListener.volume = startVolume * (1 - val);
             fade.color = new Color(0, 0, 0, val);
             yield return null;
         }

@@ -361,10 +361,10 @@ public class global : MonoBehaviour
 
    public static GameObject DebugSpherePhysic(Vector3 position, float r = 0.2f)
    {
-      GameObject obj1 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-      obj1.transform.position = position;
-      obj1.transform.localScale = r * Vector3.one;
-      return obj1;
+      GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+      sphere.transform.position = position;
+      sphere.transform.localScale = r * Vector3.one;
+      return sphere;
    }
 
    public static void DebugSphere(Vector3 position, float r = 0.2f, float time = 0.1f)
